@@ -19,6 +19,7 @@ public class ThirdPartSdkMgr:MonoBehaviour
     void Start()
     {
         AnalyticsManager.instance.Init(GameChannelMgr.SharedInstance.UMengChannelID);
+        AdManager.instance.Init();
     }
 
     /// <summary>

@@ -72,7 +72,11 @@ namespace PELTARO
 
         public void LoadInterstitial()
         {
-            
+            m_editorAdUI.StartCoroutine(LoadAd(m_interstitialTime, () =>
+            {
+                m_isInterstitialReady = true;
+                OnInterstitialLoadComplete(true, M_InterstitialProvider.DummyAd);
+            }));
         }
 
         /// <summary>
@@ -104,7 +108,11 @@ namespace PELTARO
 
         public void LoadVideo()
         {
-            
+            m_editorAdUI.StartCoroutine(LoadAd(m_videoTime, () =>
+            {
+                m_isVideoReady = true;
+                OnVideoLoadComplete(true, M_VideoProvider.DummyAd);
+            }));
         }
 
         public void ShowVideo()
@@ -121,12 +129,27 @@ namespace PELTARO
 
         public void LoadWall()
         {
-            
+            m_editorAdUI.StartCoroutine(LoadAd(m_wallTime, () =>
+            {
+                m_isWallReady = true;
+                OnWallLoadComplete(true, M_WallProvider.DummyAd);
+            }));
         }
+
+        /// <summary>
+        /// Currency that a press of the placeholder wall earns.
+        /// </summary>
+        public const string WALL_CURRENCY_NAME = "DummyCoin";
+        public const int WALL_CURRENCY_AMOUNT = 10;
 
         public void ShowWall()
         {
-            
+            m_isWallReady = false;
+            m_wallTime = Time.time + 10f;
+            m_editorAdUI.DisplayAD("Offer Wall", () =>
+            {
+                OnWallFinished(true, WALL_CURRENCY_NAME, WALL_CURRENCY_AMOUNT);
+            });
         }
 
         public void GetWallReward()
@@ -136,7 +159,7 @@ namespace PELTARO
 
         public void SpendCurrency(int amount)
         {
-           
+            OnWallRewardDelivered(true);
         }
         #endregion
         #region Ad States

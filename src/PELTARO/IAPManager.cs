@@ -904,8 +904,9 @@ namespace PELTARO
 
         void _InitYiJie(System.Action<IAPSDKInfo, ResultEnum, Hashtable> callback)
         {
-            // The handlers are added each time this runs, so repeated init subscribes them again
-            // and each event then fires more than once.
+            // The handlers are removed before they are added, so repeated init subscribes them once.
+            YiJieSDKMgr.validateCurrTransactionEvent -= YiJiePurchaseOK;
+            YiJieSDKMgr.cancelCurrTransactionEvent -= YiJiePurchaseFailed;
             YiJieSDKMgr.validateCurrTransactionEvent += YiJiePurchaseOK;
             YiJieSDKMgr.cancelCurrTransactionEvent += YiJiePurchaseFailed;
 

@@ -1,0 +1,4 @@
+// Stand-ins for outside libraries that the scripts import and use nothing from: declared, empty.
+namespace DG.Tweening { }
+namespace TalkingdataSDK { }
+namespace MiniJSON { }
