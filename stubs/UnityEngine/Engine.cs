@@ -273,6 +273,11 @@ namespace UnityEngine
             Save();
         }
 
+        internal static void Forget()
+        {
+            values = null;
+        }
+
         public static void Save()
         {
             File.WriteAllText(FilePath, Newtonsoft.Json.JsonConvert.SerializeObject(Values));
@@ -376,6 +381,20 @@ namespace UnityEngine
             catch (Exception e) { Debug.LogError(e.GetType().Name + ": " + e.Message + "\n" + e.StackTrace); }
         }
 
+        /// <summary>An empty scene at time zero, on Wi-Fi, PlayerPrefs read anew: a new run.</summary>
+        public static void Reset()
+        {
+            Objects.Clear();
+            Coroutines.Clear();
+            lock (later) later.Clear();
+            shown = new List<string>();
+            press = null;
+            Time.time = 0;
+            Time.frameCount = 0;
+            Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+            PlayerPrefs.Forget();
+        }
+
         public static void RunFrames(int count)
         {
             for (int i = 0; i < count; i++) Frame();
@@ -399,7 +418,7 @@ namespace UnityEngine
         internal static bool ShowOnScreen(string kind, string text)
         {
             screen.Add(kind + ": " + text);
-            if (press != null && !pressed && text.Contains(press))
+            if (kind == "button" && press != null && !pressed && text.Contains(press))
             {
                 pressed = true;
                 return true;
