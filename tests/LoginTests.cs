@@ -194,6 +194,17 @@ public class LoginTests
     }
 
     [Fact]
+    public void ServerProfile_UnreadableSave_IsRefused()
+    {
+        using var world = MsdkWorld();
+        WithServerSave(world, Encoding.UTF8.GetBytes("not a save"));
+        Relogin(world);
+        Shows("处理存档失败，CODE 3");
+        world.Press("确定");
+        Assert.Contains("button: 登陆", Host.OnScreen);
+    }
+
+    [Fact]
     public void ServerProfile_UserSave_SameDeviceAppliesTheServers_ConflictAsksAndEachAnswerLoads()
     {
         using var world = MsdkWorld();

@@ -4,9 +4,8 @@
 using System;
 using System.Threading.Tasks;
 using UnityEngine;
-using PELTARO;
 
-public class YiJieSDKBaseMgr<T> : SingletonMonoBehaviourClass<T> where T : MonoBehaviour, new()
+public class YiJieSDKBaseMgr<T> : MonoBehaviour
 {
     public static string _customId;
     public static string _deviceID;
