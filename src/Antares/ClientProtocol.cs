@@ -14,11 +14,7 @@ namespace Antares.SI
     /// </summary>
     public class _profileDBTable_
     {
-        public string AccountId;
         public string S3_Uni_URL;
-        public long Serial;
-        public string DeviceId;
-        public string ProfileToken;
     }
 
     public static class ClientProtocol

@@ -55,11 +55,6 @@ namespace UnityEngine
             return c;
         }
 
-        public T GetComponent<T>() where T : class
-        {
-            return components.OfType<T>().FirstOrDefault();
-        }
-
         public T[] GetComponents<T>() where T : class
         {
             return components.OfType<T>().ToArray();
