@@ -114,6 +114,10 @@ public sealed class World : IDisposable
         {
             if (t.IsGenericTypeDefinition || t.Namespace == "UnityEngine" || t.IsDefined(typeof(CompilerGeneratedAttribute))) continue;
             for (var b = t; b != null && b.Assembly == t.Assembly; b = b.BaseType) types.Add(b);
+            foreach (var singleton in new[] { typeof(PELTARO.SingletonClass<>), typeof(PELTARO.SingletonMonoBehaviourClass<>) })
+            {
+                try { types.Add(singleton.MakeGenericType(t)); } catch (ArgumentException) { }
+            }
         }
         foreach (var t in types)
         {

@@ -15,18 +15,9 @@ namespace Hospital
         const string PROFILE_TOKEN_KEY = "ProfileToken";
         const string SAVE_KEY = "save_data";
 
-        static AccountMgr inst;
-
         public static AccountMgr Inst
         {
-            get
-            {
-                if (inst == null)
-                {
-                    inst = new AccountMgr();
-                }
-                return inst;
-            }
+            get { return PELTARO.SingletonClass<AccountMgr>.instance; }
         }
 
         /// <summary>The account that the local save belongs to; empty when none.</summary>

@@ -14,18 +14,9 @@ namespace PELTARO
     {
         const string PROFILES_FILE = "AdMediationProfiles";
 
-        static M_Settings _instance;
-
         public static M_Settings Instance
         {
-            get
-            {
-                if (_instance == null)
-                {
-                    _instance = new M_Settings();
-                }
-                return _instance;
-            }
+            get { return SingletonClass<M_Settings>.instance; }
         }
 
         public List<M_MediationProfile> Profiles = new List<M_MediationProfile>();
