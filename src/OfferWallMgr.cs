@@ -15,7 +15,8 @@ public class OfferWallMgr : MonoBehaviour
     // pending rewards while no spending money are available for spending
     protected List<int> m_pendingOffers;
     /// <summary>
-    /// Amount sent to SpendCurrencyWall and awaiting confirmation. Zero means nothing is in flight.
+    /// Amounts sent to SpendCurrencyWall and not yet delivered, summed. Zero means nothing is in
+    /// flight.
     /// </summary>
     protected int m_spendingCount;
     protected bool m_hasCheckedBalance;
@@ -49,6 +50,13 @@ public class OfferWallMgr : MonoBehaviour
             AdManager.instance.OnWallRewardDelivered += this.onWallRewardDelivered;
             m_inited = true;
         }
+    }
+
+    private void OnDestroy()
+    {
+        AdManager.instance.OnWallFinished -= this.onWallFinish;
+        AdManager.instance.OnWallLoadComplete -= this.onWallLoaded;
+        AdManager.instance.OnWallRewardDelivered -= this.onWallRewardDelivered;
     }
 
     private void Update()
@@ -101,9 +109,9 @@ public class OfferWallMgr : MonoBehaviour
             // if there is money to spend, call it out
             if (amount > 0)
             {
-                // Overwrites any amount still in flight. The next delivery confirmation reports
-                // only this latest value.
-                m_spendingCount = amount;
+                // Added to any amount still in flight; the next delivery confirmation reports the
+                // sum.
+                m_spendingCount += amount;
                 AdManager.instance.SpendCurrencyWall(amount);
                 Debug.Log("[OfferWallMgr]: Spend reward " + amount);
             }
@@ -137,7 +145,7 @@ public class OfferWallMgr : MonoBehaviour
             // if there is callback for spending balance, do it, otherwise store it in a pending queue
             if (m_fetchCreditsCallback != null)
             {
-                m_spendingCount = result.cAmount;
+                m_spendingCount += result.cAmount;
                 AdManager.instance.SpendCurrencyWall(result.cAmount); // deliver the reward to gem
                 Debug.Log("[OfferWallMgr]: onWallFinish, get " + result.cAmount);
             }
@@ -153,8 +161,9 @@ public class OfferWallMgr : MonoBehaviour
     {
         if (isSuccessful)
         {
-            // A zero amount means no spend is waiting, so a stray confirmation is ignored.
-            if (m_spendingCount == 0)
+            // A zero amount means no spend is waiting, so a stray confirmation is ignored. With no
+            // callback set, the amount is kept and delivered with the next confirmation.
+            if (m_spendingCount == 0 || m_fetchCreditsCallback == null)
             {
                 return ;
             }

@@ -18,9 +18,68 @@ public class ProbeVideoProvider : AdProviderVideo
     public void Complete(M_VideoProvider provider, bool ok) { OnVideoLoadComplete(ok, provider); }
 }
 
+/// <summary>A video and interstitial provider whose show fails at once, before Show returns.</summary>
+public class FailAtShowProvider : AdProviderVideo, AdProviderInterstitial
+{
+    public event Action<bool> OnVideoFinished = delegate { };
+    public event Action<bool, M_VideoProvider> OnVideoLoadComplete = delegate { };
+    public event Action<bool> OnInterstitialFinished = delegate { };
+    public event Action<bool, M_InterstitialProvider> OnInterstitialLoadComplete = delegate { };
+    public AdSDKEnum SDKenum { get { return AdSDKEnum.DummyAdSDKInfo; } }
+    public List<RuntimePlatform> AvaliablePlatfroms { get { return null; } }
+    public M_VideoProvider VideoProvider { get { return M_VideoProvider.DummyAd; } }
+    public M_InterstitialProvider InterstitialProvider { get { return M_InterstitialProvider.DummyAd; } }
+    public bool IsVideoReady { get { return true; } }
+    public bool IsInterstitialReady { get { return true; } }
+    public void Init() { }
+    public void LoadVideo() { }
+    public void LoadInterstitial() { }
+    public void ShowVideo() { OnVideoFinished(false); }
+    public void ShowInterstitial() { OnInterstitialFinished(false); }
+}
+
+/// <summary>The dispatcher's wall, except that spends are confirmed only when the test says so.</summary>
+public class DeferredSpendWall : AdProviderWall
+{
+    readonly AdProviderWall wall;
+    public DeferredSpendWall(AdProviderWall wall) { this.wall = wall; }
+    public event Action<bool, string, int> OnWallFinished { add { wall.OnWallFinished += value; } remove { wall.OnWallFinished -= value; } }
+    public event Action<bool, M_WallProvider> OnWallLoadComplete { add { wall.OnWallLoadComplete += value; } remove { wall.OnWallLoadComplete -= value; } }
+    public event Action<bool> OnWallRewardDelivered { add { wall.OnWallRewardDelivered += value; } remove { wall.OnWallRewardDelivered -= value; } }
+    public AdSDKEnum SDKenum { get { return wall.SDKenum; } }
+    public List<RuntimePlatform> AvaliablePlatfroms { get { return wall.AvaliablePlatfroms; } }
+    public M_WallProvider WallProvider { get { return wall.WallProvider; } }
+    public bool IsWallReady { get { return wall.IsWallReady; } }
+    public void Init() { wall.Init(); }
+    public void LoadWall() { wall.LoadWall(); }
+    public void ShowWall() { wall.ShowWall(); }
+    public void GetWallReward() { wall.GetWallReward(); }
+    public void SpendCurrency(int amount) { }
+    public void Confirm() { wall.SpendCurrency(0); }
+}
+
 public class AdTests
 {
     static AdManager Ads { get { return AdManager.instance; } }
+
+    /// <summary>Sets the provider of every loader in the dispatcher's named loader dictionary.</summary>
+    static void SetProviders(string loaders, Func<object, object> provider)
+    {
+        var dict = (System.Collections.IDictionary)typeof(AdDispatcher).GetField(loaders, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(AdDispatcher.Instance);
+        foreach (var loader in dict.Values)
+        {
+            var property = loader.GetType().GetProperty("AdProvider");
+            property.SetValue(loader, provider(property.GetValue(loader)));
+        }
+    }
+
+    static void ShowAndPressTheWall(World world)
+    {
+        world.Seconds(12);
+        OfferWallMgr.Instance.ShowOfferWall();
+        Host.Frame();
+        world.Press("Offer Wall");
+    }
 
     [Fact]
     public void Video_LoadsAfterStart_ShowsThePlaceholder_FinishesAndLoadsAgain()
@@ -76,16 +135,51 @@ public class AdTests
     }
 
     [Fact]
+    public void AShowThatFailsAtOnce_ReportsTheFailureAndLeavesNoAdShowing()
+    {
+        using var world = new World();
+        var finished = new List<bool>();
+        Ads.OnVideoFinished += r => finished.Add(r.IsSucceeded);
+        Ads.OnInterstitialFinished += r => finished.Add(r.IsSucceeded);
+        world.Seconds(5);
+        var provider = new FailAtShowProvider();
+        SetProviders("mVideoLoader", p => provider);
+        SetProviders("mInterstitialLoader", p => provider);
+        Assert.Equal("DummyAd", Ads.ShowVideo());
+        Assert.Equal("DummyAd", Ads.ShowInterstitial());
+        Assert.False(AdManager.IsShowingAd);
+        Assert.Equal(new[] { false, false }, finished);
+    }
+
+    [Fact]
+    public void OfferWall_SpendsAwaitingConfirmationAreAllDelivered_EvenAfterTheCallbackWasCleared()
+    {
+        using var world = new World();
+        var delivered = new List<int>();
+        OfferWallMgr.Instance.FETCH_CAN_CALLBACK = delivered.Add;
+        DeferredSpendWall wall = null;
+        SetProviders("mWallLoader", p => wall = new DeferredSpendWall((AdProviderWall)p));
+        ShowAndPressTheWall(world);
+        ShowAndPressTheWall(world);
+        wall.Confirm();
+        wall.Confirm();
+        Assert.Equal(new[] { 2 * DummyAdProvider.WALL_CURRENCY_AMOUNT }, delivered);
+
+        ShowAndPressTheWall(world);
+        OfferWallMgr.Instance.FETCH_CAN_CALLBACK = null;
+        wall.Confirm();
+        OfferWallMgr.Instance.FETCH_CAN_CALLBACK = delivered.Add;
+        ShowAndPressTheWall(world);
+        wall.Confirm();
+        Assert.Equal(new[] { 2 * DummyAdProvider.WALL_CURRENCY_AMOUNT, 2 * DummyAdProvider.WALL_CURRENCY_AMOUNT }, delivered);
+    }
+
+    [Fact]
     public void OfferWall_RewardsWithoutCallbackWaitAndAreSpentAsOneSum()
     {
         using var world = new World();
-        for (int i = 0; i < 2; i++)
-        {
-            world.Seconds(12);
-            OfferWallMgr.Instance.ShowOfferWall();
-            Host.Frame();
-            world.Press("Offer Wall");
-        }
+        ShowAndPressTheWall(world);
+        ShowAndPressTheWall(world);
         var delivered = new List<int>();
         OfferWallMgr.Instance.FETCH_CAN_CALLBACK = delivered.Add;
         Assert.Equal(new[] { 2 * DummyAdProvider.WALL_CURRENCY_AMOUNT }, delivered);

@@ -238,12 +238,13 @@ namespace PELTARO
             // The handler is subscribed per show and removed in HandleOnInterstitialFinished, so
             // it fires once per show.
             m_CurrentInterstitialProvider.OnInterstitialFinished += HandleOnInterstitialFinished;
-            m_CurrentInterstitialProvider.ShowInterstitial();
-            // Set after ShowInterstitial, so a provider that finishes synchronously has its false
-            // value overwritten by this line.
+            // Set before ShowInterstitial, and the provider kept in a local, so a provider that
+            // finishes synchronously (clearing both) leaves no ad showing.
             IsShowingAd = true;
+            var provider = m_CurrentInterstitialProvider;
+            provider.ShowInterstitial();
             // Returns the provider name on success; null means nothing was shown.
-            return m_CurrentInterstitialProvider.InterstitialProvider.ToString();
+            return provider.InterstitialProvider.ToString();
         }
 
         public string ShowVideo()
@@ -267,9 +268,10 @@ namespace PELTARO
             // Removed in HandleOnVideoFinished after the result is raised to the game.
             m_CurrentVideoProvider.OnVideoFinished += HandleOnVideoFinished;
 
-            m_CurrentVideoProvider.ShowVideo();
             IsShowingAd = true;
-            return m_CurrentVideoProvider.VideoProvider.ToString();
+            var provider = m_CurrentVideoProvider;
+            provider.ShowVideo();
+            return provider.VideoProvider.ToString();
         }
 
         public string ShowWall()
@@ -286,10 +288,10 @@ namespace PELTARO
             // SpendCurrencyWall can still reach it later.
             m_CurrentWallProvider.OnWallFinished += HandleOnWallFinished;
 
+            IsShowingAd = true;
             m_CurrentWallProvider.ShowWall();
 
 
-            IsShowingAd = true;
 
             return m_CurrentWallProvider.WallProvider.ToString();
         }

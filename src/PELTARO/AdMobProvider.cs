@@ -7,7 +7,7 @@ namespace PELTARO
     public class AdMobProvider : AdProviderInterstitial
     {
         /// <summary>
-        /// Set only by the loaded callback and never reset here, so it stays true after a show.
+        /// Set by the loaded callback and cleared when the shown interstitial closes.
         /// </summary>
         bool _IsInterstitialReady = false;
 
@@ -83,6 +83,7 @@ namespace PELTARO
         /// </summary>
         private void HandleOnInterstitialClosed(object sender, EventArgs args)
         {
+            _IsInterstitialReady = false;
             OnInterstitialFinished(true);
         }
 

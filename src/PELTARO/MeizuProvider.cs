@@ -91,12 +91,10 @@ namespace PELTARO
         }
 
         /// <summary>
-        /// Showing is reported straight away as finished, so the game's finish result arrives when
-        /// the ad opens, not when it closes.
+        /// The finish result is reported when the ad closes, not when it opens.
         /// </summary>
         private void onInterstitialShow(string message)
         {
-            onInterstitialAdClose(string.Empty);
         }
 
         private void onInterstitialReady(string message)
