@@ -110,7 +110,7 @@ public class TestScript : MonoBehaviour
 					// Blocks the calling thread for one second before the update.
 					System.Threading.Thread.Sleep(1000);
 					var newguid = Guid.NewGuid().ToString();
-					getInst.Set("StringValue", "aaa");
+					getInst.Set("StringValue", newguid);
 					getInst.Set("NewValue", 0.01f);
 					getInst.Update(delegate {
 						Debug.Log("New guid:" + newguid);

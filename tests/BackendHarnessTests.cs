@@ -46,7 +46,8 @@ public class BackendHarnessTests
         Assert.Matches("^Get document StringValue:[0-9a-f-]{36}$", world.Logs.Single(l => l.StartsWith("Get document")));
         Assert.Matches(@"^updatedAt:\d{4}-\d\d-\d\dT", world.Logs.Single(l => l.StartsWith("updatedAt:")));
         using var http = new HttpClient();
-        Assert.Contains("\"aaa\"", http.GetStringAsync(world.Url("/parse/classes/TestClass/" + id)).Result);
+        var guid = world.Logs.Single(l => l.StartsWith("New guid:")).Substring("New guid:".Length);
+        Assert.Contains("\"" + guid + "\"", http.GetStringAsync(world.Url("/parse/classes/TestClass/" + id)).Result);
 
         world.Call("TestScript", "ParseDelete");
         world.Seconds(0.3f);
