@@ -19,8 +19,6 @@ public class IAPTest : MonoBehaviour
 	{
 	}
 
-	static System.Action<string, string, List<PELTARO.IAPDeal>> sw;
-	static System.Action<string, string, List<PELTARO.IAPDeal>> sx;
 	void InitCallback(PELTARO.IAPSDKInfo info, PELTARO.ResultEnum initresult, System.Collections.Hashtable table)
 	{
 		Debug.Log(string.Format("SDK:{0} init is {1}", info.Name, initresult.ToString()));
