@@ -109,8 +109,7 @@ namespace PELTARO
 
             // The platform is always Android here, so an empty profileId selects the first Android
             // profile even in the editor.
-            var platform = RuntimePlatform.WindowsEditor;
-            platform = RuntimePlatform.Android;
+            var platform = RuntimePlatform.Android;
 
             // The first match wins: by Id when profileId is given, otherwise by platform.
             // Duplicates after it are ignored, and null is returned when nothing matches.
