@@ -492,11 +492,11 @@ public class LoginMgr : SingletonMonoBehaviourClass<LoginMgr>
             else
             {
                 UnityEngine.Debug.Log("服务器存档不为空 下载远程存档");
-                AccountMgr.Inst.DownloadSave(profile.S3_Uni_URL, (url, downloadError, remoteSaveData) =>
+                AccountMgr.Inst.DownloadSave(profile.S3_Uni_URL, (url, downloadError, remoteSave) =>
                 {
                     if (string.IsNullOrEmpty(downloadError))
                     {
-                        if (remoteSaveData == null || remoteSaveData.Length == 0)
+                        if (remoteSave == null || remoteSave.Length == 0)
                         {
                             Login.Instance.MessageBox("下载远程存档失败，CODE 1 Info:" + LoginManager.instance.AccountID, () =>
                             {
@@ -507,7 +507,6 @@ public class LoginMgr : SingletonMonoBehaviourClass<LoginMgr>
                         }
                         else
                         {
-                            byte[] remoteSave = remoteSaveData;
                             UnityEngine.Debug.Log("下载远程存档成功");
 
                             SaveVerify remoteSaveVerify = new SaveVerify(remoteSave);
@@ -745,8 +744,7 @@ public class LoginMgr : SingletonMonoBehaviourClass<LoginMgr>
             {
                 SaveVerify s = new SaveVerify(savedata);
                 s.AddGem(count);
-                byte[] nsaveData = s.ApplySave();
-                return nsaveData;
+                return s.ApplySave();
             }
             catch (System.Exception e)
             {
