@@ -448,6 +448,3 @@ namespace UnityEngine
         }
     }
 }
-
-namespace UnityEngine.UI { }
-namespace UnityEngine.Advertisements { }
