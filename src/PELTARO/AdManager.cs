@@ -304,8 +304,6 @@ namespace PELTARO
             {
                 m_CurrentWallProvider.GetWallReward();
             }
-            else
-            { }
         }
 
         public void SpendCurrencyWall(int amount)
@@ -317,8 +315,6 @@ namespace PELTARO
                 m_CurrentWallProvider.OnWallRewardDelivered += HandleOnWallRewardDelivered;
                 m_CurrentWallProvider.SpendCurrency(amount);
             }
-            else
-            { }
         }
 
         /// <summary>
